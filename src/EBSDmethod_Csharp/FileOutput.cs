@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+
+namespace Elas3DCsharp
+{
+    static class InputOutput
+    {
+        /// <summary>
+        /// Read Material and image from file input
+        /// return : (size, convergence, isWriteStress, nPhases, materialProperties, densities, strains)
+        /// </summary>
+        /// <param name="fileName">File name</param>
+        /// <param name="image">
+        /// Image array
+        /// size is as same as the voxel
+        /// </param>
+        /// <param name="isEchoInput">option when feed in the file</param>
+        /// <returns></returns>
+        public static (int[], float, bool, int, float[,], float[], float[]) readInput(string fileName, ref int[] image, bool isEchoInput = true)
+        {
+            string imageFileName, temp1;
+            int[] gridSize;
+            int nHeaderLines, nPhases;
+            bool isWriteStress;
+            float convergence;
+            
+            float[] densities, bulkModulus, shearModulus, strains;
+            float[,] materialPropertiesR;
+    
+            using (TextReader fileReader = File.OpenText(fileName))
+            {
+                temp1 = extractInputString(fileReader.ReadLine());
+                imageFileName = temp1;
+
+                temp1 = extractInputString(fileReader.ReadLine());
+                gridSize = string2Array<int>(temp1);
+
+                temp1 = extractInputString(fileReader.ReadLine());
+                convergence = float.Parse(temp1);
+
+                temp1 = extractInputString(fileReader.ReadLine());
+                nHeaderLines = int.Parse(temp1);
+
+                temp1 = extractInputString(fileReader.ReadLine());
+                isWriteStress = int.Parse(temp1) == 1;
+
+                temp1 = extractInputString(fileReader.ReadLine());
+                nPhases = int.Parse(temp1);
+
+                densities = new float[nPhases];
+                bulkModulus = new float[nPhases];
+                shearModulus = new float[nPhases];
+                materialPropertiesR = new float[nPhases, 2];
+
+                for (int i = 0; i < nPhases; i++)
+                {
+                    temp1 = extractInputString(fileReader.ReadLine());
+                    var materialPropertiesL = string2Array<float>(temp1);
+
+                    densities[i] = materialPropertiesL[2];
+                    bulkModulus[i] = materialPropertiesL[0];
+                    shearModulus[i] = materialPropertiesL[1];
+
+                    materialPropertiesR[i, 0] = materialPropertiesL[0];
+                    materialPropertiesR[i, 1] = materialPropertiesL[1];
+                }
+
+                //Applied strain
+                temp1 = extractInputString(fileReader.ReadLine());
+                strains = string2Array<float>(temp1);
+
+                fileReader.Close();
+            }
+
+            int nCells = gridSize[0] * gridSize[1] * gridSize[2];
+            readImageFileName(imageFileName, ref image, nCells, nHeaderLines);
+
+            //Write input to console
+            if (isEchoInput)
+            {
+                Console.WriteLine("Filename\t\t" + imageFileName);
+                Console.Write("Size\t\t\t");
+                Debug.printArray1D(Debug.int2Float1D(gridSize));
+                Console.WriteLine("Convergance\t\t" + convergence.ToString());
+                Console.WriteLine("Headers\t\t\t" + nHeaderLines.ToString());
+                Console.WriteLine("Write stress\t\t" + isWriteStress.ToString());
+                Console.WriteLine("Number of phases\t" + nPhases.ToString());
+                Console.Write("Density\t\t\t");
+                Debug.printArray1D(densities);
+                Console.Write("Bulk modulus\t\t");
+                Debug.printArray1D(bulkModulus);
+                Console.Write("Shear modulus\t\t");
+                Debug.printArray1D(shearModulus);
+                Console.Write("Applied strain\t\t");
+                Debug.printArray1D(strains);
+            }
+
+            return (gridSize, convergence, isWriteStress, nPhases, materialPropertiesR, densities, strains);
+        }
+
+        /// <summary>
+        /// Read microstructure image data from the file path given.
+        /// Resholving for variable image
+        /// </summary>
+        /// <param name="fileName">Name of the file</param>
+        /// <param name="image">
+        /// 3d array of image in 1d form
+        /// </param>
+        /// <param name="nCells">Number of voxel</param>
+        /// <param name="nHeaderLines">Size of header</param>
+        public static void readImageFileName(string fileName, ref int[] image, int nCells, int nHeaderLines = 0)
+        {
+            image = new int[nCells];
+
+            using (TextReader fileReader = File.OpenText(fileName))
+            {
+                for (int i = 0; i < nHeaderLines; i++)
+                {
+                    fileReader.ReadLine();
+                }
+
+                for (int i = 0; i < nCells; i++)
+                {
+                    image[i] = int.Parse(fileReader.ReadLine());
+                }
+
+                fileReader.Close();
+            }
+        }
+
+        /// <summary>
+        /// Keep the part of the line before ':' and drop the rest
+        /// </summary>
+        /// <param name="rawInput">input of the string to extract from</param>
+        /// <returns></returns>
+        private static string extractInputString(string rawInput)
+        {
+            string[] inputSplit = rawInput.Split(':');
+            string inputString = inputSplit[0].Trim();
+            return inputString;
+        }
+
+        //Convert string to array of type T
+        private static T[] string2Array<T>(string input)
+        {
+            T[] result = Array.ConvertAll(input.Split(' '), i => (T)Convert.ChangeType(i, typeof(T)));
+            return result;
+        }
+
+        /// <summary>
+        /// Convert an object to type T.
+        /// </summary>
+        /// <param name="obj">object to convert</param>
+        /// <returns>Converted value</returns>
+        public static T ChangeType<T>(this object obj)
+        {
+            return (T)Convert.ChangeType(obj, typeof(T));
+        }
+    }
+}
