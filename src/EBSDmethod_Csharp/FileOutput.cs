@@ -18,7 +18,7 @@ namespace Elas3DCsharp
         /// <returns></returns>
         public static (int[], float, bool, int, float[,], float[], float[]) readInput(string fileName, ref int[] image, bool isEchoInput = true)
         {
-            string imageFileName, temp1;
+            string imageFileName;
             int[] gridSize;
             int nHeaderLines, nPhases;
             bool isWriteStress;
@@ -29,23 +29,17 @@ namespace Elas3DCsharp
     
             using (TextReader fileReader = File.OpenText(fileName))
             {
-                temp1 = extractInputString(fileReader.ReadLine());
-                imageFileName = temp1;
+                imageFileName = extractInputString(fileReader.ReadLine());
 
-                temp1 = extractInputString(fileReader.ReadLine());
-                gridSize = string2Array<int>(temp1);
+                gridSize = string2Array<int>(extractInputString(fileReader.ReadLine()));
 
-                temp1 = extractInputString(fileReader.ReadLine());
-                convergence = float.Parse(temp1);
+                convergence = float.Parse(extractInputString(fileReader.ReadLine()));
 
-                temp1 = extractInputString(fileReader.ReadLine());
-                nHeaderLines = int.Parse(temp1);
+                nHeaderLines = int.Parse(extractInputString(fileReader.ReadLine()));
 
-                temp1 = extractInputString(fileReader.ReadLine());
-                isWriteStress = int.Parse(temp1) == 1;
+                isWriteStress = int.Parse(extractInputString(fileReader.ReadLine())) == 1;
 
-                temp1 = extractInputString(fileReader.ReadLine());
-                nPhases = int.Parse(temp1);
+                nPhases = int.Parse(extractInputString(fileReader.ReadLine()));
 
                 densities = new float[nPhases];
                 bulkModulus = new float[nPhases];
@@ -54,8 +48,7 @@ namespace Elas3DCsharp
 
                 for (int i = 0; i < nPhases; i++)
                 {
-                    temp1 = extractInputString(fileReader.ReadLine());
-                    var materialPropertiesL = string2Array<float>(temp1);
+                    var materialPropertiesL = string2Array<float>(extractInputString(fileReader.ReadLine()));
 
                     densities[i] = materialPropertiesL[2];
                     bulkModulus[i] = materialPropertiesL[0];
@@ -66,8 +59,7 @@ namespace Elas3DCsharp
                 }
 
                 //Applied strain
-                temp1 = extractInputString(fileReader.ReadLine());
-                strains = string2Array<float>(temp1);
+                strains = string2Array<float>(extractInputString(fileReader.ReadLine()));
 
                 fileReader.Close();
             }
