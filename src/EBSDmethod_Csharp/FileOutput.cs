@@ -25,7 +25,7 @@ namespace Elas3DCsharp
             float convergence;
             
             float[] densities, bulkModulus, shearModulus, strains;
-            float[,] materialPropertiesR;
+            float[,] materialProperties;
     
             using (TextReader fileReader = File.OpenText(fileName))
             {
@@ -44,18 +44,18 @@ namespace Elas3DCsharp
                 densities = new float[nPhases];
                 bulkModulus = new float[nPhases];
                 shearModulus = new float[nPhases];
-                materialPropertiesR = new float[nPhases, 2];
+                materialProperties = new float[nPhases, 2];
 
                 for (int i = 0; i < nPhases; i++)
                 {
-                    var materialPropertiesL = string2Array<float>(extractInputString(fileReader.ReadLine()));
+                    var phaseProperties = string2Array<float>(extractInputString(fileReader.ReadLine()));
 
-                    densities[i] = materialPropertiesL[2];
-                    bulkModulus[i] = materialPropertiesL[0];
-                    shearModulus[i] = materialPropertiesL[1];
+                    densities[i] = phaseProperties[2];
+                    bulkModulus[i] = phaseProperties[0];
+                    shearModulus[i] = phaseProperties[1];
 
-                    materialPropertiesR[i, 0] = materialPropertiesL[0];
-                    materialPropertiesR[i, 1] = materialPropertiesL[1];
+                    materialProperties[i, 0] = phaseProperties[0];
+                    materialProperties[i, 1] = phaseProperties[1];
                 }
 
                 //Applied strain
@@ -87,7 +87,7 @@ namespace Elas3DCsharp
                 Debug.printArray1D(strains);
             }
 
-            return (gridSize, convergence, isWriteStress, nPhases, materialPropertiesR, densities, strains);
+            return (gridSize, convergence, isWriteStress, nPhases, materialProperties, densities, strains);
         }
 
         /// <summary>
