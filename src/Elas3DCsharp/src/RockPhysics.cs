@@ -7,13 +7,13 @@ namespace Elas3DCsharp
     {
         public static float calcEffectiveDensity(float[] density, float[] proportions)
         {
-            float aux = 0.0f;
+            float effectiveDensity = 0.0f;
             for (int i = 0, siz = density.Length; i < siz; i++)
             {
-                aux += density[i] * proportions[i];
+                effectiveDensity += density[i] * proportions[i];
             }
 
-            return aux;
+            return effectiveDensity;
         }
 
         public static float calcBulkModulus(float[] stress, float[] strain)
@@ -32,16 +32,16 @@ namespace Elas3DCsharp
 
         public static float calcCompressionalVelocity(float bulkModulus, float shearModulus, float density)
         {
-            float aux = (bulkModulus + 1.3333334f * shearModulus) / density;
+            float squaredVelocity = (bulkModulus + 1.3333334f * shearModulus) / density;
 
-            return (float)Math.Sqrt(aux);
+            return (float)Math.Sqrt(squaredVelocity);
         }
 
         public static float calcShearVelocity(float shearModulus, float density)
         {
-            float aux = shearModulus / density;
+            float squaredVelocity = shearModulus / density;
 
-            return (float)Math.Sqrt(aux);
+            return (float)Math.Sqrt(squaredVelocity);
         }
 
         public static float calcYoungModulus(float bulkModulus, float shearModulus)
