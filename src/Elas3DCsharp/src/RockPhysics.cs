@@ -32,7 +32,7 @@ namespace Elas3DCsharp
 
         public static float calcCompressionalVelocity(float bulkModulus, float shearModulus, float density)
         {
-            float squaredVelocity = (bulkModulus + 1.3333334f * shearModulus) / density;
+            float squaredVelocity = (bulkModulus + 4f / 3f * shearModulus) / density;
 
             return (float)Math.Sqrt(squaredVelocity);
         }
