@@ -66,7 +66,7 @@ namespace Elas3DCsharp
 
             for (int i = 0; i < n1; i++)
                 for (int j = 0; j < n2; j++)
-                    floatArray[i, j] = (float)intArray[i, j];
+                    floatArray[i, j] = intArray[i, j];
 
             return floatArray;
         }
